@@ -34,13 +34,13 @@ namespace QuariDex
         async void EditUserClicked(object sender, EventArgs e)
         {
             // Unlike the trainer's own profile edit, no locations or preferred location are set,
-            // and IsDirector is false.
+            // and IsChallenger is set.
             var user = new EditUser();
             user.FirstName = vm.Participant.UserFirstName;
             user.LastName = vm.Participant.UserLastName;
             user.Email = vm.Participant.UserEmail;
             user.BirthDate = vm.Participant.UserBirthDate;
-            user.IsDirector = false;
+            user.IsChallenger = true;
             user.Gender = vm.Participant.UserGender;
             user.UserId = vm.Participant.UserId;
             await Navigation.PushAsync(new UserEditProfile(user));
@@ -111,9 +111,9 @@ namespace QuariDex
         void SignOutClicked(object sender, EventArgs e)
         {
             App.AuthToken = null;
-            Xamarin.Forms.Application.Current.MainPage = new Login();
             Settings.Password = "";
             Settings.Username = "";
+            Xamarin.Forms.Application.Current.MainPage = new Login();
         }
 
         /// <summary>

@@ -106,6 +106,7 @@ namespace QuariDex
                 }
 
                 // Success closes every popup, including the registration page itself.
+                RegistrationForm.Errors = null;
                 await PopupNavigation.PopAllAsync(true);
             }
             catch (Exception)

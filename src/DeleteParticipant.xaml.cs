@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Services;
 
 namespace QuariDex

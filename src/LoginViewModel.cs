@@ -17,7 +17,7 @@ namespace QuariDex
 
         public LoginViewModel()
         {
-            Credentials = new LoginCredentials();
+            Credentials = new LoginCredentials { Username = Settings.Username, Password = Settings.Password };
         }
         public Participant Challenger;
         public IDataStore DataStore => DependencyService.Get<IDataStore>();

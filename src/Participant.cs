@@ -27,6 +27,10 @@ namespace QuariDex
             DropParticipant = new Command(() => {
                 MessagingCenter.Send(this, "DropParticipant");
             });
+
+            RolloverParticipant = new Command(() => {
+                MessagingCenter.Send(this, "RolloverParticipant");
+            });
         }
 
         

@@ -100,6 +100,40 @@ namespace QuariDex
                 await PopupNavigation.PushAsync(new DropParticipant(sender));
             });
 
+            MessagingCenter.Subscribe<Participant>(this, "RolloverParticipant", async (sender) =>
+            {
+                await PopupNavigation.PushAsync(new DropDownPopup(sender));
+            });
+            // Sent by DropDownPopup with the chosen challenge; the returned participant takes the
+            // old one's place in the list.
+            MessagingCenter.Subscribe<DropDownPopup, DropdownViewModel>(this, "RolloverParticipant", async (sender, dropdown) =>
+            {
+                var loadingPage = new LoadingPopupPage();
+                try
+                {
+                    await PopupNavigation.PushAsync(loadingPage);
+                    var participant = await DataStore.RolloverParticipant(dropdown.Participant.ParticipantsId, dropdown.SelectedItem.Value);
+                    if (participant != null)
+                    {
+                        Participants[Participants.IndexOf(dropdown.Participant)] = participant;
+                        await PopupNavigation.PopAllAsync();
+                    }
+                }
+                catch (Exception)
+                {
+                    MessagingCenter.Send(new MessagingCenterAlert
+                    {
+                        Title = "Error",
+                        Message = "Unable to load items.",
+                        Cancel = "OK"
+                    }, "message");
+                }
+                finally
+                {
+                    await PopupNavigation.RemovePageAsync(loadingPage);
+                }
+            });
+
             MessagingCenter.Subscribe<Participant>(this, "DeleteParticipant", async (sender) =>
             {
                 var selectedParticipant = sender;
@@ -121,6 +155,7 @@ namespace QuariDex
         public void UnsubscribeMessages()
         {
             MessagingCenter.Unsubscribe<DropDownPopup, DropdownViewModel>(this, "RolloverParticipant");
+            MessagingCenter.Unsubscribe<Participant>(this, "RolloverParticipant");
             MessagingCenter.Unsubscribe<Participant>(this, "DropParticipant");
             MessagingCenter.Unsubscribe<Participant>(this, "DeleteParticipant");
             MessagingCenter.Unsubscribe<Participant>(this, "RemoveParticipant");

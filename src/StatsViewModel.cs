@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Dropbox.Api;
-using Dropbox.Api.Common;
 using System.IO;
 
 namespace QuariDex

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Animations;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace QuariDex

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Animations;
 
 namespace QuariDex
 {
@@ -17,6 +16,7 @@ namespace QuariDex
         NavigationViewModel vm;
         TrainerParticipants participantsPage;
         RegistrationsViewModel registrationsVm;
+        TrainerRegistrations registrationsPage;
         ParticipantsViewModel participantsVm;
 
         /// <summary>
@@ -31,6 +31,11 @@ namespace QuariDex
 
             if (participantsPage == null)
             {
+                // Built before participantsVm, which then gives PageOptions its LoadItemsCommand
+                // back; the registrations get the menu's location and challenges.
+                registrationsVm = new RegistrationsViewModel(vm.PageOptions, vm.SelectedLocation);
+                registrationsVm.Challenges = vm.Challenges;
+                registrationsPage = new TrainerRegistrations(registrationsVm);
                 participantsVm = new ParticipantsViewModel(vm.PageOptions);
                 participantsPage = new TrainerParticipants(participantsVm);
             }
@@ -122,6 +127,17 @@ namespace QuariDex
             IsPresented = false;
         }
 
+        void RegistrationsClicked(object sender, EventArgs e)
+        {
+            // Weigh-in mode has no meaning for registrations.
+            vm.PageOptions.PageNumber = 0;
+            vm.PageOptions.ForWeighInOnly = false;
+            vm.PageOptions.LoadItemsCommand = registrationsVm.LoadItemsCommand;
+            Detail = new QuariDex.CustomControl.ElvoToNavigationPage(registrationsPage);
+            vm.PageOptions.ApplyCommand.Execute(null);
+            IsPresented = false;
+        }
+
         void DescendingClicked(object sender, EventArgs e)
         {
             // Only the option and the button colors change here; the new order applies on the next
@@ -163,9 +179,9 @@ namespace QuariDex
             // Replacing MainPage drops this page and its navigation stack; the stored username and
             // password are cleared as well.
             App.AuthToken = null;
-            Xamarin.Forms.Application.Current.MainPage = new Login();
             Settings.Password = "";
             Settings.Username = "";
+            Xamarin.Forms.Application.Current.MainPage = new Login();
         }
 
         protected async override void OnAppearing()

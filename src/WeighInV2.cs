@@ -53,10 +53,8 @@ namespace QuariDex
             set
             {
 
-                // The message goes out before the field changes, so handlers still read the
-                // previous value.
-                MessagingCenter.Send(this, "ConfirmOut", value);
                 SetProperty(ref _confirmWeighOut, value);
+                MessagingCenter.Send(this, "ConfirmOut", value);
             }
         }
 

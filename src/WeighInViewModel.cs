@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using Rg.Plugins.Popup.Services;
-using Dropbox.Api.FileProperties;
 using Xamarin.Forms;
 namespace QuariDex
 {
@@ -210,7 +209,7 @@ namespace QuariDex
 			await PopupNavigation.RemovePageAsync(loadingPage);
 		}
 
-		async Task Upload(string folder, string filename, MediaFile file)
+		internal async Task Upload(string folder, string filename, MediaFile file)
 		{
 			// A null file counts as done, so the caller's flag is still set.
 			if (file == null)

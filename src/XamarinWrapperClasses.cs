@@ -161,7 +161,7 @@ namespace QuariDex
         public async Task<bool> PostToFacebook(string accessToken, string placeId)
         {
             
-            var uri = $"https://graph.facebook.com/v2.9/me/feed?access_token={accessToken}";
+            var uri = $"{App.GraphUrl}/v2.9/me/feed?access_token={accessToken}";
             var checkIn = new CheckIn();
             checkIn.place = placeId;
             var client = new HttpClient();

@@ -22,7 +22,7 @@ namespace QuariDex
         /// <summary>
         /// {0} takes the comma-separated id list built in GetVideosDetailsAsync.
         /// </summary>
-        private string apiUrlForVideosDetails= @"https://www.googleapis.com/youtube/v3/videos?part=snippet,statistics&id={0}&key="+ApiKey;
+        private string apiUrlForVideosDetails= App.YoutubeUrl + @"/youtube/v3/videos?part=snippet,statistics&id={0}&key="+ApiKey;
 
         public IDataStore DataStore => DependencyService.Get<IDataStore>();
         public Command LoadItemsCommand { get; set; }
