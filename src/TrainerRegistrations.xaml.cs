@@ -10,19 +10,31 @@ namespace QuariDex
     {
         RegistrationsViewModel viewModel;
 
-        /// <summary>
-        /// Built once by TrainerNavigation, so the "RegisterEmail" message is subscribed once.
-        /// </summary>
         public TrainerRegistrations(RegistrationsViewModel vm)
         {
             InitializeComponent();
             BindingContext = viewModel = vm;
-            viewModel.RegisterEmailSubscribe();
         }
 
         async void AddClicked(object sender, EventArgs e)
         {
             await Navigation.PushPopupAsync(new RegisterEmail(viewModel.Challenges, viewModel.Location));
+        }
+
+        /// <summary>
+        /// Subscribed while this page is shown (popups lie over it), as TrainerParticipants does,
+        /// so each registration is saved once.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            viewModel.RegisterEmailSubscribe();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<RegisterEmail, Registration>(viewModel, "RegisterEmail");
         }
     }
 }

@@ -217,7 +217,7 @@ q.MapPost("/director/registrations/add", (HttpContext h, RegistrationForm f) => 
     var reg = new Reg
     {
         Id = db.Registrations.Select(x => x.Id).DefaultIfEmpty().Max() + 1, Email = f.Email.Trim(), LocationId = location.LocationId,
-        ChallengeId = f.ChallengeId.Value, UserId = u.Id, CreatedDate = DateTime.Now, RegistrationCode = Convert.ToHexString(RandomNumberGenerator.GetBytes(4))
+        ChallengeId = f.ChallengeId.Value, UserId = u.Id, User = u, CreatedDate = DateTime.Now, RegistrationCode = Convert.ToHexString(RandomNumberGenerator.GetBytes(4))
     };
     db.Registrations.Add(reg);
     return Results.Ok(new { reg.Email, reg.UserId, location.LocationName, reg.ChallengeId, reg.LocationId, reg.RegistrationCode });
@@ -515,6 +515,8 @@ class Db
             r.User = Users.First(u => u.Id == r.UserId);
             r.Challenge = Challenges.First(c => c.Id == r.ChallengeId);
         }
+        foreach (var r in Registrations)
+            r.User = Users.First(u => u.Id == r.UserId);
     }
 
     // A challenger's participant: the newest one that is not deleted.
@@ -637,6 +639,8 @@ class Reg
     public string UserId { get; set; }
     public int CreatedOffsetDays { get; set; }
     public DateTime CreatedDate { get; set; }
+    // The trainer who registered the email: the menu's name filters and sorts read User.
+    public User User { get; set; }
 }
 
 class WeeklyClass

@@ -97,8 +97,19 @@ namespace QuariDex.Host
             return string.Concat(notes.Select(n => n + Environment.NewLine)) + screen;
         }
 
+        /// <summary>
+        /// Closes the app: the pages on screen get disappearing, so they drop their subscriptions
+        /// before the next app starts in this process.
+        /// </summary>
         public void Dispose()
         {
+            loop.Invoke(() =>
+            {
+                loop.AfterEach = null;
+                foreach (var page in Enumerable.Reverse(shown))
+                    page.SendDisappearing();
+                return 0;
+            });
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
             platform.Stop();
             loop.Stop();

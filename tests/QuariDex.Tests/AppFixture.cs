@@ -19,6 +19,7 @@ namespace QuariDex.Tests
     public sealed class AppFixture : IDisposable
     {
         readonly Process backend;
+        readonly string data;
 
         public string BackendUrl { get; }
 
@@ -47,8 +48,7 @@ namespace QuariDex.Tests
 
             foreach (var name in new[] { "QUARIDEX_BACKEND_URL", "QUARIDEX_DROPBOX_URL", "QUARIDEX_YOUTUBE_URL", "QUARIDEX_GRAPH_URL" })
                 Environment.SetEnvironmentVariable(name, BackendUrl);
-            var data = Path.Combine(Path.GetTempPath(), "quaridex-tests-" + port);
-            Directory.CreateDirectory(data);
+            data = Directory.CreateTempSubdirectory("quaridex-tests-").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
 
             using (var client = new HttpClient())
@@ -87,6 +87,7 @@ namespace QuariDex.Tests
         {
             backend.Kill(true);
             backend.Dispose();
+            Directory.Delete(data, true);
         }
     }
 
