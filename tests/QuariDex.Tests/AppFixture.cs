@@ -83,6 +83,19 @@ namespace QuariDex.Tests
             return phone;
         }
 
+        public static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>A date as the app shows it, counted from today.</summary>
+        public static string Day(int fromToday) => string.Format("{0:MMMM d, yyyy}", DateTime.Today.AddDays(fromToday));
+
+        public static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
+
+        public static void Has(string screen, params string[] parts)
+        {
+            foreach (var part in parts)
+                Assert.Contains(part, screen);
+        }
+
         public void Dispose()
         {
             backend.Kill(true);

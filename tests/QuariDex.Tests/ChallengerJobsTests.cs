@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using QuariDex.Host;
 using Xunit;
+using static QuariDex.Tests.AppFixture;
 
 namespace QuariDex.Tests
 {
@@ -14,24 +15,13 @@ namespace QuariDex.Tests
     [Collection("app")]
     public class ChallengerJobsTests
     {
-        static readonly HttpClient http = new HttpClient();
         readonly AppFixture fixture;
 
         public ChallengerJobsTests(AppFixture fixture) => this.fixture = fixture;
 
         Phone SignIn(string username) => fixture.Start(username, "password1");
 
-        static string Day(int fromToday) => string.Format("{0:MMMM d, yyyy}", DateTime.Today.AddDays(fromToday));
-
-        static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
-
         static int Count(string text, string part) => text.Split(part).Length - 1;
-
-        static void Has(string screen, params string[] parts)
-        {
-            foreach (var part in parts)
-                Assert.Contains(part, screen);
-        }
 
         [Fact]
         public void SignInRejectsAWrongPasswordAndTheSavedOneFillsTheNextStart()
@@ -101,7 +91,7 @@ namespace QuariDex.Tests
             phone.Run("pick LocationPicker 3");
             Assert.Contains("David Kim", phone.Run("tap Check In"));
 
-            var feed = await http.GetStringAsync(fixture.BackendUrl + "/v2.9/me/feed?access_token=davidtoken");
+            var feed = await Http.GetStringAsync(fixture.BackendUrl + "/v2.9/me/feed?access_token=davidtoken");
             Assert.Equal(2, Count(feed, "\"place\""));
             Has(feed, "\"place\":\"104021636302002\"", "\"place\":\"104021636302003\"");
             Assert.Equal(2, Count(phone.Run("tap Attendance"), Day(0)));
@@ -173,7 +163,7 @@ namespace QuariDex.Tests
                 phone.Run("tap Change Picture");
                 phone.Run("media " + file);
                 Assert.Contains(Lines("== 6 Week Challenge [ChallengerMain] ==", "toolbar: [Edit Profile]", "image ProfilePicture: StreamImageSource"), phone.Run("tap Pick Photo"));
-                Assert.Equal(bytes, await http.GetByteArrayAsync(fixture.BackendUrl + "/dropbox/content?path=%2FUsers%2Fprofile_u17.jpg"));
+                Assert.Equal(bytes, await Http.GetByteArrayAsync(fixture.BackendUrl + "/dropbox/content?path=%2FUsers%2Fprofile_u17.jpg"));
                 File.Delete(file);
             }
         }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using QuariDex.Host;
 using Xunit;
+using static QuariDex.Tests.AppFixture;
 
 namespace QuariDex.Tests
 {
@@ -18,16 +19,11 @@ namespace QuariDex.Tests
     [Collection("app")]
     public class TrainerJobsTests
     {
-        static readonly HttpClient http = new HttpClient();
         readonly AppFixture fixture;
 
         public TrainerJobsTests(AppFixture fixture) => this.fixture = fixture;
 
         Phone Director() => fixture.Start("director", "director123");
-
-        static string Day(int fromToday) => string.Format("{0:MMMM d, yyyy}", DateTime.Today.AddDays(fromToday));
-
-        static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
 
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
         static string Run(Phone phone, params string[] commands)
@@ -36,12 +32,6 @@ namespace QuariDex.Tests
             foreach (var command in commands)
                 screen = phone.Run(command);
             return screen;
-        }
-
-        static void Has(string screen, params string[] parts)
-        {
-            foreach (var part in parts)
-                Assert.Contains(part, screen);
         }
 
         /// <summary>The participants' names on the list, in order.</summary>
@@ -212,8 +202,8 @@ namespace QuariDex.Tests
                 "  1: Week 1 | 181.5lbs | 24.5% BFP | image: StreamImageSource | image: StreamImageSource"), phone.Run("tap Submit"));
 
             var folder = fixture.BackendUrl + "/dropbox/content?path=" + Uri.EscapeDataString($"/DowntownFitness/SixWeekChallenge_{DateTime.Today.AddDays(-5):yyyyMMdd}/OmarHaddad_1_");
-            Assert.Equal(File.ReadAllBytes(front), await http.GetByteArrayAsync(folder + "front.jpg"));
-            Assert.Equal(File.ReadAllBytes(side), await http.GetByteArrayAsync(folder + "side.jpg"));
+            Assert.Equal(File.ReadAllBytes(front), await Http.GetByteArrayAsync(folder + "front.jpg"));
+            Assert.Equal(File.ReadAllBytes(side), await Http.GetByteArrayAsync(folder + "side.jpg"));
             File.Delete(front);
             File.Delete(side);
         }
