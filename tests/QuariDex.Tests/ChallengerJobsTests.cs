@@ -140,6 +140,10 @@ namespace QuariDex.Tests
             phone.Run("tap Edit Profile");
             phone.Run("type FirstNameEntry");
             Assert.Contains("The First Name field is required.", phone.Run("tap Save"));
+            foreach (var command in new[] { "pick BirthMonthPicker 2", "type BirthDayEntry 31", "type BirthYearEntry 1990", "tap Save" })
+                phone.Run(command);
+            Assert.Equal("Error: Unable to load items. [OK]", phone.Alert);
+            phone.Run("yes");
 
             foreach (var command in new[] { "type FirstNameEntry Sarah", "type LastNameEntry Alison", "pick BirthMonthPicker 4",
                 "type BirthDayEntry 9", "type BirthYearEntry 1990", "pick GenderPicker 1", "tap Save" })
