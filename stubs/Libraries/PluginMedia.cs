@@ -1,5 +1,6 @@
 // Stand-in for the Xam.Plugin.Media package (Plugin.Media, Plugin.Media.Abstractions), which no
-// registry here serves: a device with no camera whose gallery returns the file the host names.
+// registry here serves: a device whose camera and gallery return the file the host's media command
+// named; the next take or pick returns it.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -9,24 +10,23 @@ namespace Plugin.Media
 {
     public class DeviceMedia
     {
-        public bool IsCameraAvailable => false;
-        public bool IsTakePhotoSupported => false;
-        public bool IsTakeVideoSupported => false;
+        public bool IsCameraAvailable => true;
+        public bool IsTakePhotoSupported => true;
+        public bool IsTakeVideoSupported => true;
         public bool IsPickPhotoSupported => true;
         public bool IsPickVideoSupported => true;
 
-        // No camera: taking always comes back as a cancel.
+        // The options (photo size, album, name) are not applied: the file is returned as it is.
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            return Task.FromResult<MediaFile>(null);
+            return Task.FromResult(Pick());
         }
 
         public Task<MediaFile> TakeVideoAsync(StoreVideoOptions options)
         {
-            return Task.FromResult<MediaFile>(null);
+            return Task.FromResult(Pick());
         }
 
-        // The options (photo size) are not applied: the file is returned as it is.
         public Task<MediaFile> PickPhotoAsync(PickMediaOptions options)
         {
             return Task.FromResult(Pick());
@@ -50,7 +50,7 @@ namespace Plugin.Media
         public static DeviceMedia Current { get; } = new DeviceMedia();
 
         /// <summary>
-        /// The file the next pick returns (set by the host's media command); null makes it a cancel.
+        /// The file the next take or pick returns (set by the host's media command); null makes it a cancel.
         /// </summary>
         public static string NextPickedFile { get; set; }
     }

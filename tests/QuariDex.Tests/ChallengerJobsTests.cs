@@ -154,10 +154,10 @@ namespace QuariDex.Tests
         }
 
         [Fact]
-        public async Task AProfilePictureGoesUpWholeAndIsShownAlsoWhenSentInPieces()
+        public async Task AProfilePictureTakenOrPickedGoesUpWholeAndIsShownAlsoWhenSentInPieces()
         {
             var phone = SignIn("emma");
-            foreach (var size in new[] { 3000, 1200000 })
+            foreach (var (size, button) in new[] { (3000, "Take Photo"), (1200000, "Pick Photo") })
             {
                 var bytes = new byte[size];
                 new Random(size).NextBytes(bytes);
@@ -166,7 +166,7 @@ namespace QuariDex.Tests
 
                 phone.Run("tap Change Picture");
                 phone.Run("media " + file);
-                Assert.Contains(Lines("== 6 Week Challenge [ChallengerMain] ==", "toolbar: [Edit Profile]", "image ProfilePicture: StreamImageSource"), phone.Run("tap Pick Photo"));
+                Assert.Contains(Lines("== 6 Week Challenge [ChallengerMain] ==", "toolbar: [Edit Profile]", "image ProfilePicture: StreamImageSource"), phone.Run("tap " + button));
                 Assert.Equal(bytes, await Http.GetByteArrayAsync(fixture.BackendUrl + "/dropbox/content?path=%2FUsers%2Fprofile_u17.jpg"));
                 File.Delete(file);
             }

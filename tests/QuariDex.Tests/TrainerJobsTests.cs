@@ -188,7 +188,7 @@ namespace QuariDex.Tests
         }
 
         [Fact]
-        public async Task AFirstWeekWeighInWithPickedPhotosIsListedWithThemInStats()
+        public async Task AFirstWeekWeighInWithPickedAndTakenPhotosIsListedWithThemInStats()
         {
             // The front photo is over 512 KB, so it goes up in pieces.
             var front = Media(600000);
@@ -196,7 +196,7 @@ namespace QuariDex.Tests
             var phone = Director();
             Show(phone, "Omar", 2);
             Run(phone, "row list 1", "tap Stats", "tap Weigh In",
-                "tap Choose Front Photo", "media " + front, "tap Pick Photo", "tap Choose Side Photo", "media " + side, "tap Pick Photo",
+                "tap Choose Front Photo", "media " + front, "tap Pick Photo", "tap Choose Side Photo", "media " + side, "tap Take Photo",
                 "type WeightEntry 181.5", "type BodyFatEntry 24.5");
             Assert.Contains(Lines("== Stats [ChallengerStats] ==", "toolbar: [Weigh In]", "list MetricsListView (1 rows)",
                 "  1: Week 1 | 181.5lbs | 24.5% BFP | image: StreamImageSource | image: StreamImageSource"), phone.Run("tap Submit"));
