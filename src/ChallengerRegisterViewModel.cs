@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -23,7 +24,7 @@ namespace QuariDex
             RegisterUser = new Command(async () => await ExecuteRegisterUser());
 
             Locations = new ObservableRangeCollection<Location>();
-            // Not awaited; locations fill in later and any failure is lost.
+            // Not awaited; locations fill in later and a failure shows the error alert.
             LoadLocations();
         }
 
@@ -36,9 +37,21 @@ namespace QuariDex
 
         public async Task LoadLocations()
         {
-            Locations.Clear();
-            var locations = await DataStore.GetLocationsAsync();
-            Locations.ReplaceRange(locations);
+            try
+            {
+                Locations.Clear();
+                var locations = await DataStore.GetLocationsAsync();
+                Locations.ReplaceRange(locations);
+            }
+            catch (Exception)
+            {
+                MessagingCenter.Send(new MessagingCenterAlert
+                {
+                    Title = "Error",
+                    Message = "Unable to load items.",
+                    Cancel = "OK"
+                }, "message");
+            }
         }
 
         /// <summary>
@@ -86,7 +99,7 @@ namespace QuariDex
                 if (day > 0 && year > 0)
                 {
                     // BirthMonth is zero-based, so 0 means January. An impossible date such as 31
-                    // February throws and reaches the catch below.
+                    // February throws before the loading popup is pushed and reaches the catch below.
                     RegistrationForm.BirthDate = new DateTime(year, RegistrationForm.BirthMonth + 1, day);
                 }
                 else
@@ -111,6 +124,8 @@ namespace QuariDex
             }
             catch (Exception)
             {
+                // Errors is set so that the form does not report the failed attempt as registered.
+                RegistrationForm.Errors = new ChallengerRegistrationErrors();
                 MessagingCenter.Send(new MessagingCenterAlert
                 {
                     Title = "Error",
@@ -120,7 +135,9 @@ namespace QuariDex
             }
             finally
             {
-                await PopupNavigation.RemovePageAsync(loadingPage, true);
+                // Success has closed it already, and an impossible date throws before it is pushed.
+                if (PopupNavigation.PopupStack.Contains(loadingPage))
+                    await PopupNavigation.RemovePageAsync(loadingPage, true);
             }
         }
     }

@@ -170,8 +170,7 @@ namespace QuariDex
         }
 
         /// <summary>
-        /// Any exception from the camera plugin is swallowed, so a failed recording leaves the page
-        /// unchanged with no message.
+        /// Any exception from the camera plugin shows the error alert and leaves the page unchanged.
         /// </summary>
         async Task TakeVideo(string type)
         {
@@ -198,7 +197,7 @@ namespace QuariDex
             }
             catch (Exception)
             {
-
+                MessagingCenter.Send(new MessagingCenterAlert { Title = "Error", Message = "Unable to load items.", Cancel = "OK" }, "message");
             }
         }
 

@@ -15,8 +15,8 @@ namespace QuariDex
         {
             InitializeComponent();
 
-			// The parameterless constructor works on fixed sample data and never subscribes to
-			// PopPage.
+			// The parameterless constructor works on fixed sample data; it subscribes to PopPage
+			// only from OnAppearing.
 			var participant = new Participant {
 				
 				ChallengerName = "SampleChallenger",
@@ -85,6 +85,18 @@ namespace QuariDex
 
 			}
 
+			// OnDisappearing drops the constructor's subscriptions, so they are made again here.
+			MessagingCenter.Unsubscribe<WeighInV2ViewModel, string>(this, "DisplayMessage");
+			MessagingCenter.Subscribe<WeighInV2ViewModel, string>(this, "DisplayMessage", async (sender, arg) =>
+			{
+				await DisplayAlert("Message", arg, "Ok");
+			});
+			MessagingCenter.Unsubscribe<WeighInV2ViewModel>(this, "PopPage");
+			MessagingCenter.Subscribe<WeighInV2ViewModel>(this, "PopPage", async (sender) =>
+			{
+				await this.Navigation.PopAsync();
+			});
+
 			// takeorpick subscribe
 
 			MessagingCenter.Unsubscribe<WeighInV2ViewModel, int>(this, "TakeOrPick");
@@ -151,8 +163,8 @@ namespace QuariDex
         }
 
         /// <summary>
-        /// All subscriptions are dropped here, including those made in the constructor, so
-        /// DisplayMessage and PopPage are not restored on the next appearance.
+        /// All subscriptions are dropped here, including those made in the constructor; the next
+        /// appearance makes them again.
         /// </summary>
         protected override void OnDisappearing()
         {

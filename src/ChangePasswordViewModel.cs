@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
@@ -23,8 +24,8 @@ namespace QuariDex
 		public async Task ChangePassword()
 		{
 			var loadingPage = new LoadingPopupPage();
-			// The loading popup is pushed before the request and removed in finally, whether the
-			// request fails or succeeds.
+			// The loading popup is pushed before the request and removed in finally when it is still
+			// open.
 			await PopupNavigation.PushAsync(loadingPage);
 
 			try
@@ -32,14 +33,16 @@ namespace QuariDex
 				var isDone = await DataStore.ChangePasswordAsync(ChangePass);
 				if (isDone)
 				{
-					// After a successful change, every popup is popped, this page included, before
-					// finally removes the loading page.
+					// After a successful change, every popup is popped, this page and the loading page
+					// included.
 					await PopupNavigation.PopAllAsync();
 				}
 
 			}
 			catch (Exception er)
 			{
+				// Errors is set so that the page does not report the failed change as done.
+				ChangePass.Errors = new ChangePasswordErrors();
 				MessagingCenter.Send(new MessagingCenterAlert
 				{
 					Title = "Error",
@@ -49,7 +52,8 @@ namespace QuariDex
 			}
 			finally
 			{
-				await PopupNavigation.RemovePageAsync(loadingPage);
+				if (PopupNavigation.PopupStack.Contains(loadingPage))
+					await PopupNavigation.RemovePageAsync(loadingPage);
 			}
 
 		}

@@ -6,6 +6,7 @@ using Plugin.Media.Abstractions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -93,13 +94,14 @@ namespace QuariDex
 
         /// <summary>
         /// A loading popup stays on screen until the upload and the local copy are both done, then
-        /// every popup is closed.
+        /// every popup is closed. A failure shows the error alert and leaves this popup open.
         /// </summary>
         async Task Upload(string path, MediaFile file)
         {
-            await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new LoadingPopupPage(), true);
+            var loadingPage = new LoadingPopupPage();
+            await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(loadingPage, true);
 
-            file.GetStream();
+            using var stream = file.GetStream();
 
             string remotePath = path;
 
@@ -108,23 +110,41 @@ namespace QuariDex
 
             IsBusy = true;
 
-            // At exactly 524288 bytes the single call is still used; one byte more switches to the
-            // session.
-            if (file.GetStream().Length <= chunkSize)
+            try
             {
-                await dbx.Files.UploadAsync(remotePath, WriteMode.Overwrite.Instance, body: file.GetStream());
+                // At exactly 524288 bytes the single call is still used; one byte more switches to
+                // the session.
+                if (stream.Length <= chunkSize)
+                {
+                    await dbx.Files.UploadAsync(remotePath, WriteMode.Overwrite.Instance, body: stream);
+                }
+                else
+                {
+                    await ChunkUpload(remotePath, file, (int)chunkSize);
+                }
+
+                // The uploaded file is fetched back by temporary link and saved locally as
+                // profile_{userId}.jpg, so the cached copy matches what was uploaded.
+                await DependencyService.Get<IFileStorage>().SaveImageFromUrl((await dbx.Files.GetTemporaryLinkAsync(path)).Link, $"profile_{userId}.jpg");
+                IsBusy = false;
+
+                await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
             }
-            else
+            catch (Exception)
             {
-                await ChunkUpload(remotePath, file, (int)chunkSize);
+                MessagingCenter.Send(new MessagingCenterAlert
+                {
+                    Title = "Error",
+                    Message = "Unable to load items.",
+                    Cancel = "OK"
+                }, "message");
             }
-
-            // The uploaded file is fetched back by temporary link and saved locally as
-            // profile_{userId}.jpg, so the cached copy matches what was uploaded.
-            await DependencyService.Get<IFileStorage>().SaveImageFromUrl((await dbx.Files.GetTemporaryLinkAsync(path)).Link, $"profile_{userId}.jpg");
-            IsBusy = false;
-
-            await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
+            finally
+            {
+                IsBusy = false;
+                if (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Contains(loadingPage))
+                    await Rg.Plugins.Popup.Services.PopupNavigation.RemovePageAsync(loadingPage, true);
+            }
         }
 
         /// <summary>
@@ -133,7 +153,7 @@ namespace QuariDex
         /// </summary>
         async Task ChunkUpload(string path, MediaFile file, int chunkSize)
         {
-            Stream stream = file.GetStream();
+            using Stream stream = file.GetStream();
             // Example: a 1,200,000-byte photo gives ceiling(1200000 / 524288) = 3 pieces.
             int numChunks = (int)Math.Ceiling((double)stream.Length / chunkSize);
 

@@ -91,7 +91,7 @@ namespace QuariDex
 		}
 
 		/// <summary>
-		/// async void, so the constructor cannot await it; only DropboxException is caught here.
+		/// async void, so the constructor cannot await it; any failure shows the placeholder image.
 		/// </summary>
 		public async void GetImageLink()
 		{
@@ -109,7 +109,7 @@ namespace QuariDex
 				else 
 				{
 
-					var dropBoxClient = new DropboxClient(App.DropboxToken);
+					using var dropBoxClient = new DropboxClient(App.DropboxToken);
 					var temporaryLink = await dropBoxClient.Files.GetTemporaryLinkAsync(LinkPath);
 					var url = temporaryLink.Link;
 					await DependencyService.Get<IFileStorage>().SaveImageFromUrl(url, Filename);
@@ -120,7 +120,7 @@ namespace QuariDex
 
 				
 			}
-			catch (DropboxException ex)
+			catch (Exception)
 			{
 				ProfilePicture.Source = "profileplaceholder.jpg";
 
@@ -201,7 +201,7 @@ namespace QuariDex
 				if (day > 0 && year > 0)
 				{
 					// BirthMonth 0 becomes month 1; an impossible date such as day 31 in month 2
-					// throws, and the catch shows the error alert.
+					// throws before the loading popup is pushed, and the catch shows the error alert.
 					User.BirthDate = new DateTime(year, User.BirthMonth + 1, day);
 				}
 				else
@@ -237,7 +237,8 @@ namespace QuariDex
 			}
 			finally
 			{
-				await PopupNavigation.RemovePageAsync(loadingPage);
+				if (PopupNavigation.PopupStack.Contains(loadingPage))
+					await PopupNavigation.RemovePageAsync(loadingPage);
 				IsBusy = false;
 			}
 

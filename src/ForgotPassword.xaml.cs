@@ -24,8 +24,8 @@ namespace QuariDex
         }
 
         /// <summary>
-        /// Success is shown only when no errors came back; an exception also leaves Errors null, so
-        /// the message shows then too.
+        /// Success is shown only when no errors came back; an exception sets Errors too, so the
+        /// message does not show then.
         /// </summary>
         async void SubmitClicked(object sender, EventArgs e)
         {

@@ -1,5 +1,6 @@
 using Rg.Plugins.Popup.Services;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -28,12 +29,14 @@ namespace QuariDex
             {
                 if (await DataStore.ForgotPasswordAsync(ForgotPasswordModel))
                 {
-                    // On success all popups close, including this page.
+                    // On success all popups close, including this page and the loading page.
                     await PopupNavigation.PopAllAsync(true);
                 }
             }
             catch (Exception)
             {
+                // Errors is set so that the page does not report the failed request as sent.
+                ForgotPasswordModel.Errors = new ForgotPasswordErrors();
                 MessagingCenter.Send(new MessagingCenterAlert
                 {
                     Title = "Error",
@@ -43,7 +46,8 @@ namespace QuariDex
             }
             finally
             {
-                await PopupNavigation.RemovePageAsync(loadingPage, true);
+                if (PopupNavigation.PopupStack.Contains(loadingPage))
+                    await PopupNavigation.RemovePageAsync(loadingPage, true);
             }
         }
     }

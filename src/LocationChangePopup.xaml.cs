@@ -20,10 +20,13 @@ namespace QuariDex
 
         /// <summary>
         /// The popup is closed before navigating, and the check-in page gets the Facebook id of the
-        /// location chosen here.
+        /// location chosen here; with none chosen the popup stays open.
         /// </summary>
         async void SetLocationClicked(object sender, EventArgs e)
         {
+            if (viewModel.SelectedLocation == null)
+                return;
+
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
             await Navigation.PushAsync(new FacebookCheckin(participantViewModel, viewModel.SelectedLocation.FacebookId));
         }

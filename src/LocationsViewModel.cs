@@ -23,9 +23,21 @@ namespace QuariDex
 
         async void LoadLocations()
         {
-            // Clearing first leaves the list empty rather than mixed if the fetch fails.
-            Locations.Clear();
-            Locations.ReplaceRange(await DataStore.GetLocationsAsync());
+            try
+            {
+                // Clearing first leaves the list empty rather than mixed if the fetch fails.
+                Locations.Clear();
+                Locations.ReplaceRange(await DataStore.GetLocationsAsync());
+            }
+            catch (Exception)
+            {
+                MessagingCenter.Send(new MessagingCenterAlert
+                {
+                    Title = "Error",
+                    Message = "Unable to load items.",
+                    Cancel = "OK"
+                }, "message");
+            }
         }
     }
 

@@ -133,7 +133,7 @@ namespace QuariDex
                 }
                 else
                 {
-                    var dbxClient = new DropboxClient(App.DropboxToken);
+                    using var dbxClient = new DropboxClient(App.DropboxToken);
                     var Link = (await dbxClient.Files.GetTemporaryLinkAsync(LinkPath)).Link;
                     await DependencyService.Get<IFileStorage>().SaveImageFromUrl(Link, Filename);
                     // The freshly downloaded file is not shown in this pass; it is read from local
@@ -142,7 +142,7 @@ namespace QuariDex
                 }
 
             }
-            catch (DropboxException) // Thrown if the url isn't saved in dropbox yet
+            catch (Exception) // Thrown if the url isn't saved in dropbox yet, or the download fails
             {
                 ProfilePicture.Source = "profileplaceholder.jpg";
             }

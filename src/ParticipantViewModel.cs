@@ -86,7 +86,7 @@ namespace QuariDex
 				}
 
 				string ImageLink;
-				var client = new Dropbox.Api.DropboxClient(App.DropboxToken);
+				using var client = new Dropbox.Api.DropboxClient(App.DropboxToken);
 				var list = await client.Files.GetTemporaryLinkAsync($"/Users/profile_{this.Participant.UserId}.jpg");
 
 				ImageLink = list.Link;
@@ -96,10 +96,10 @@ namespace QuariDex
 
 			}
 
-			catch (Dropbox.Api.DropboxException dbxException)
+			catch (Exception)
 			{
-				// A missing or unreadable picture in Dropbox falls back to the placeholder image;
-				// other exceptions are not caught here.
+				// A missing or unreadable picture in Dropbox, or a failed download, falls back to the
+				// placeholder image.
 				ProfilePicture.Source = "profileplaceholder.jpg";
 				return;
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Dropbox.Api;
 using DLToolkit.Forms.Controls;
@@ -72,9 +73,11 @@ namespace QuariDex
             // Appends the next page without clearing the list; this is the infinite-scroll path.
             LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand());
             // Full reload from the first page: clears the list and resets PageNumber to 0 before
-            // loading.
+            // loading. A pull while a page is still loading is dropped, as the load would be.
             RefreshItemsCommand = new Command(async () =>
             {
+                if (IsBusy)
+                    return;
                 Participants.Clear();
                 PageOptions.PageNumber = 0;
                 await ExecuteLoadItemsCommand();
@@ -130,7 +133,9 @@ namespace QuariDex
                 }
                 finally
                 {
-                    await PopupNavigation.RemovePageAsync(loadingPage);
+                    // After a success PopAllAsync has closed it already.
+                    if (PopupNavigation.PopupStack.Contains(loadingPage))
+                        await PopupNavigation.RemovePageAsync(loadingPage);
                 }
             });
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -66,9 +67,10 @@ namespace QuariDex
 				}
 				finally
 				{
-					// Removes the loading popup on every path; after a success PopAllAsync has
-					// already closed it.
-					await PopupNavigation.RemovePageAsync(loadingPage);
+					// Removes the loading popup when it is still open; after a success PopAllAsync
+					// has already closed it.
+					if (PopupNavigation.PopupStack.Contains(loadingPage))
+						await PopupNavigation.RemovePageAsync(loadingPage);
 				}
 			});
 		}

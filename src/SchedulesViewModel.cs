@@ -76,19 +76,30 @@ namespace QuariDex
         }
 
         /// <summary>
-        /// async void: exceptions here, including the data store call, are not caught by this
-        /// class.
+        /// async void: a failure here, including the data store call, shows the error alert.
         /// </summary>
         async void LoadLocations()
         {
-            Locations.Clear();
-            Locations.ReplaceRange(await DataStore.GetLocationsAsync());
+            try
+            {
+                Locations.Clear();
+                Locations.ReplaceRange(await DataStore.GetLocationsAsync());
 
-            LocationsDefaultIndex = Locations.ToList().FindIndex(a => a.LocationId == LocationId);
+                LocationsDefaultIndex = Locations.ToList().FindIndex(a => a.LocationId == LocationId);
 
-            // SingleOrDefault throws if two locations share the id; with none it gives null and no
-            // schedules load.
-            SelectedLocation = Locations.SingleOrDefault(a => a.LocationId == LocationId);
+                // SingleOrDefault throws if two locations share the id; with none it gives null and no
+                // schedules load.
+                SelectedLocation = Locations.SingleOrDefault(a => a.LocationId == LocationId);
+            }
+            catch (Exception)
+            {
+                MessagingCenter.Send(new MessagingCenterAlert
+                {
+                    Title = "Error",
+                    Message = "Unable to load items.",
+                    Cancel = "OK"
+                }, "message");
+            }
         }
 
         async Task ExecuteLoadItemsCommand()

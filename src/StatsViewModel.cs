@@ -80,7 +80,7 @@ namespace QuariDex
                     // "Week 3" gives "3", so the front file becomes {folder}/JaneDoe_3_front.jpg.
                     string weekNo = metric.Week.Replace("Week ", "");
 
-                    // A missing file throws here and is ignored, leaving IsWithMedia true with
+                    // A missing file throws here; the metric is then shown without media, with
                     // whatever fields were set before the failure.
                     try
                     {
@@ -92,6 +92,7 @@ namespace QuariDex
                     }
                     catch(Exception)
                     {
+                        metric.IsWithMedia = false;
                     }                                        
                 }
 

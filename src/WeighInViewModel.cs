@@ -165,9 +165,8 @@ namespace QuariDex
 			FileName = WeekNo + "_" + this.Participant.ChallengerName.Replace(" ", "");
 			var folder = $"/{this.Participant.ChallengerName.Replace(" ", "")}_{this.Participant.UserId}/Challenge_{this.Participant.ChallengeId}";
 
-			// Repeats until all three uploads succeed. The Uploaded flags let a retry skip
-			// finished files; if one upload keeps failing, the loop never ends and the popup stays
-			// open.
+			// A failure shows the error alert and ends the loop, so the popup closes. The Uploaded
+			// flags let the next submission skip finished files.
 			do
 			{
 				try
@@ -202,11 +201,13 @@ namespace QuariDex
 				catch (Exception ex)
 				{
 					MessagingCenter.Send<MessagingCenterAlert>(new MessagingCenterAlert { Title = "Error", Message = "Unable to load items.", Cancel = "OK" }, "message");
+					break;
 				}
 			}
 			while (!VideoUploaded || !FrontPhotoUploaded || !SidePhotoUploaded);
 
 			await PopupNavigation.RemovePageAsync(loadingPage);
+			IsBusy = false;
 		}
 
 		internal async Task Upload(string folder, string filename, MediaFile file)
@@ -215,16 +216,16 @@ namespace QuariDex
 			if (file == null)
 				return;
 
-			var stream = file.GetStream();
+			using var stream = file.GetStream();
 			var remotePath = folder + "/" + filename;
 
 			IsBusy = true;
 
 			// Files of up to 512 KB (524288 bytes) go up in one call; larger ones go in 512 KB
 			// chunks.
-			if (file.GetStream().Length <= 524288)
+			if (stream.Length <= 524288)
 			{
-				await dbx.Files.UploadAsync(remotePath, WriteMode.Overwrite.Instance, body: file.GetStream());
+				await dbx.Files.UploadAsync(remotePath, WriteMode.Overwrite.Instance, body: stream);
 			}
 			else
 				await ChunkUpload(remotePath, file, 512 * 1024);
@@ -234,7 +235,7 @@ namespace QuariDex
 
 		async Task ChunkUpload(string path, MediaFile file, int chunkSize)
 		{
-			var stream = file.GetStream();
+			using var stream = file.GetStream();
 			// e.g. a 1,300,000-byte file with 524288-byte chunks needs 3 chunks.
 			var numChunks = (int)Math.Ceiling((double)stream.Length / chunkSize);
 			var buffer = new byte[chunkSize];

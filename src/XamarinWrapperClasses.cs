@@ -164,7 +164,7 @@ namespace QuariDex
             var uri = $"{App.GraphUrl}/v2.9/me/feed?access_token={accessToken}";
             var checkIn = new CheckIn();
             checkIn.place = placeId;
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var requestBody = new StringContent(JsonConvert.SerializeObject(checkIn), Encoding.UTF8, "application/json");
             var response = await client.PostAsync(uri, requestBody);
 

@@ -83,7 +83,7 @@ namespace QuariDex
             string allIds = "";
             foreach (var id in videoIds) { allIds += id + ","; }
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // Network and HTTP errors thrown here are outside the try below and reach the caller's
             // catch.
             var json = await httpClient.GetStringAsync(string.Format(apiUrlForVideosDetails, allIds));
@@ -120,9 +120,8 @@ namespace QuariDex
             }
             catch (Exception ex)
             {
-                // A parse failure returns whatever items were built before it, so the list can be
-                // partial rather than an error.
-                return videoList;
+                // A parse failure reaches the caller's catch, which shows the error alert.
+                throw;
             }
         }
     }

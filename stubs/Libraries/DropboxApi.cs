@@ -11,9 +11,14 @@ using Newtonsoft.Json.Linq;
 
 namespace Dropbox.Api
 {
-    public class DropboxClient
+    public class DropboxClient : IDisposable
     {
         public DropboxClient(string token)
+        {
+        }
+
+        // The client holds nothing of its own: every request goes through one shared HttpClient.
+        public void Dispose()
         {
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Rg.Plugins.Popup package, which no registry here serves: popup pages that lie
 // over the page on top, a popup stack the host reads, and the navigation extensions the pages call.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -67,12 +68,13 @@ namespace Rg.Plugins.Popup.Services
         }
 
         /// <summary>
-        /// A page that is not open (already popped) is left alone.
+        /// A page that is not open (never pushed, or already popped) throws, as on the device.
         /// </summary>
         public static Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            if (page != null && stack.Remove(page))
-                page.SendDisappearing();
+            if (page != null && !stack.Remove(page))
+                throw new InvalidOperationException("The popup page is not open.");
+            page?.SendDisappearing();
             return Task.CompletedTask;
         }
 

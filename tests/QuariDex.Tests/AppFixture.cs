@@ -25,11 +25,7 @@ namespace QuariDex.Tests
 
         public AppFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            BackendUrl = $"http://localhost:{port}";
+            BackendUrl = $"http://localhost:{FreePort()}";
 
             var bin = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             var configuration = Path.GetFileName(Path.GetDirectoryName(bin));
@@ -68,6 +64,15 @@ namespace QuariDex.Tests
             }
         }
 
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>
         /// A fresh app on a fresh phone, signed in with the given account when one is given.
         /// </summary>
@@ -78,12 +83,43 @@ namespace QuariDex.Tests
             {
                 phone.Run("type UsernameEntry " + username);
                 phone.Run("type PasswordEntry " + password);
-                phone.Run("tap Login");
+                Assert.DoesNotContain("** ", phone.Run("tap Login"));
             }
             return phone;
         }
 
         public static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>
+        /// Runs the action with the storage calls sent to a loopback port where nothing listens,
+        /// as with no network.
+        /// </summary>
+        public void WithoutStorage(Action action)
+        {
+            Environment.SetEnvironmentVariable("QUARIDEX_DROPBOX_URL", $"http://localhost:{FreePort()}");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("QUARIDEX_DROPBOX_URL", BackendUrl);
+            }
+        }
+
+        /// <summary>Runs the action with the device offline.</summary>
+        public static void Offline(Action action)
+        {
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
+            }
+        }
 
         /// <summary>A date as the app shows it, counted from today.</summary>
         public static string Day(int fromToday) => string.Format("{0:MMMM d, yyyy}", DateTime.Today.AddDays(fromToday));

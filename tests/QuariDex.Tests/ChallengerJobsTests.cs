@@ -36,13 +36,18 @@ namespace QuariDex.Tests
         }
 
         [Fact]
-        public void ForgotPasswordShowsTheErrorForAnUnknownEmail()
+        public void ForgotPasswordShowsTheErrorForAnUnknownEmailAndSendsForAKnownOne()
         {
             var phone = fixture.Start();
             phone.Run("tap Forgot password?");
             phone.Run("type EmailEntry nobody@example.com");
             Assert.Contains("No account uses this email address.", phone.Run("tap Submit"));
             Assert.Null(phone.Alert);
+
+            phone.Run("type EmailEntry jane@example.com");
+            var screen = phone.Run("tap Submit");
+            Assert.DoesNotContain("** ", screen);
+            Assert.Equal("Reset Password: Your password has been sent your email. [OK]", phone.Alert);
         }
 
         [Fact]
@@ -76,13 +81,25 @@ namespace QuariDex.Tests
             var tuesday = 7 + ((int)DayOfWeek.Tuesday - (int)DateTime.Today.DayOfWeek + 7) % 7;
             screen = phone.Run($"date BaseDatePicker {DateTime.Today.AddDays(tuesday):yyyy-MM-dd}");
             Assert.Contains($"  1: TUESDAY | {Day(tuesday)} | 7:00 AM - 8:00 AM", screen);
+
+            phone.Run("back");
+            Offline(() => Assert.DoesNotContain("** ", phone.Run("tap Schedules")));
+            Assert.Equal("Error: Unable to load items. [OK]", phone.Alert);
         }
 
         [Fact]
         public async Task CheckInPostsToTheFeedAndTheNextOneReusesTheToken()
         {
             var phone = SignIn("david");
+            Offline(() => Assert.DoesNotContain("** ", phone.Run("tap Check In")));
+            Assert.Equal("Error: Unable to load items. [OK]", phone.Alert);
+            phone.Run("yes");
+            phone.Run("outside");
+
             phone.Run("tap Check In");
+            var screen = phone.Run("tap Check In");
+            Assert.DoesNotContain("** ", screen);
+            Assert.Contains("== popup LocationChangePopup over ChallengerMain ==", screen);
             phone.Run("pick LocationPicker 2");
             Assert.Contains("== Facebook Profile [FacebookCheckin] ==", phone.Run("tap Check In"));
             Assert.Contains("David Kim", phone.Run("browse http://www.facebook.com/connect/login_success.html#access_token=davidtoken&expires_in=3600"));
@@ -114,7 +131,7 @@ namespace QuariDex.Tests
                 await dropbox.Files.UploadAsync(folder + side + ".jpg", Dropbox.Api.Files.WriteMode.Overwrite.Instance, body: new MemoryStream(new byte[] { 1, 2, 3 }));
 
             var phone = SignIn("lisa");
-            Assert.Contains(Lines("  1: Week 1 | 138.2lbs | 26.4% BFP | image: - | image: -",
+            Assert.Contains(Lines("  1: Week 1 | 138.2lbs | 26.4% BFP",
                 "  2: Week 2 | 136.0lbs | 25.7% BFP | image: StreamImageSource | image: StreamImageSource"), phone.Run("tap Stats"));
 
             var link = fixture.BackendUrl + "/dropbox/content?path=" + Uri.EscapeDataString(folder);
@@ -156,7 +173,23 @@ namespace QuariDex.Tests
         [Fact]
         public async Task AProfilePictureTakenOrPickedGoesUpWholeAndIsShownAlsoWhenSentInPieces()
         {
-            var phone = SignIn("emma");
+            Phone phone = null;
+            fixture.WithoutStorage(() =>
+            {
+                // With the storage out of reach the placeholder shows, and a failed upload keeps the popup open.
+                phone = SignIn("emma");
+                Assert.Contains("image ProfilePicture: profileplaceholder.jpg", phone.Screen);
+                Assert.DoesNotContain("** ", phone.Run("tap Edit Profile"));
+                phone.Run("back");
+                phone.Run("tap Change Picture");
+                phone.Run("media " + Path.GetTempFileName());
+                var screen = phone.Run("tap Pick Photo");
+                Assert.DoesNotContain("** ", screen);
+                Assert.Contains("== popup ChangeProfilePicture over ChallengerMain ==", screen);
+                Assert.Equal("Error: Unable to load items. [OK]", phone.Alert);
+            });
+            phone.Run("yes");
+            phone.Run("outside");
             foreach (var (size, button) in new[] { (3000, "Take Photo"), (1200000, "Pick Photo") })
             {
                 var bytes = new byte[size];

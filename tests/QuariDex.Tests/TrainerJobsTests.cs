@@ -43,11 +43,12 @@ namespace QuariDex.Tests
             Run(phone, "menu", location > 0 ? "pick Location " + location : "", "type First Name " + firstName, "tap Apply");
 
         /// <summary>Fills the open RegistrationForm, registers and returns the alert (answered).</summary>
-        static string Register(Phone phone, string first, string last, string email, int location)
+        static string Register(Phone phone, string first, string last, string email, int location, string monthAndDay = "3 14")
         {
-            Run(phone, "type First Name " + first, "type Last Name " + last, "type Email " + email, "type Password secret12",
-                "type Confirm Password secret12", "pick Month 3", "type Day 14", "type Year 1990", "pick Gender 2",
-                "pick Location " + location, "pick Challenge 1", "tap Register");
+            var birth = monthAndDay.Split(' ');
+            Assert.DoesNotContain("** ", Run(phone, "type First Name " + first, "type Last Name " + last, "type Email " + email, "type Password secret12",
+                "type Confirm Password secret12", "pick Month " + birth[0], "type Day " + birth[1], "type Year 1990", "pick Gender 2",
+                "pick Location " + location, "pick Challenge 1", "tap Register"));
             var alert = phone.Alert;
             phone.Run("yes");
             return alert;
@@ -122,6 +123,8 @@ namespace QuariDex.Tests
             var phone = fixture.Start("director2", "director123");
             phone.Run("tap Add");
             Has(phone.Run("tap Register"), "The First Name field is required.", "The Email field is required.", "Enter a valid birth date.", "Choose a location.");
+            Assert.Equal("Error: Unable to load items. [OK]", Register(phone, "Quinn", "Adams", "quinn@example.com", 3, "2 31"));
+            Assert.Null(phone.Alert);
             Assert.Equal("Registered: You can now login. [Ok]", Register(phone, "Quinn", "Adams", "quinn@example.com", 3));
 
             var challenger = fixture.Start("quinn@example.com", "secret12");
@@ -173,7 +176,9 @@ namespace QuariDex.Tests
             Show(phone, "Kevin");
             Assert.Contains("Roll over Kevin O'Neil into", phone.Run("tap Rollover"));
             var row = "  1: Kevin O'Neil | North Side Gym | Six Week Challenge | " + Day(-3) + " | Dropped: False";
-            Assert.Contains(row, Run(phone, "pick Challenge 2", "tap OK"));
+            var screen = Run(phone, "pick Challenge 2", "tap OK");
+            Assert.Contains(row, screen);
+            Assert.DoesNotContain("** ", screen);
             Assert.Contains(row, phone.Run("refresh list"));
         }
 
@@ -183,8 +188,9 @@ namespace QuariDex.Tests
             var phone = Director();
             Run(phone, "menu", "tap Registrations", "tap Add", "type Email bad-email", "pick Challenge 2");
             Assert.Contains("The Email field is not a valid e-mail address.", phone.Run("tap Register"));
-            Assert.Contains(Lines("== Registrations [TrainerRegistrations] ==", "toolbar: [Add]", "list (3 rows)", "  1: newbie@example.com / "),
-                Run(phone, "type Email newbie@example.com", "tap Register"));
+            var screen = Run(phone, "type Email newbie@example.com", "tap Register");
+            Assert.Contains(Lines("== Registrations [TrainerRegistrations] ==", "toolbar: [Add]", "list (3 rows)", "  1: newbie@example.com / "), screen);
+            Assert.DoesNotContain("** ", screen);
         }
 
         [Fact]
