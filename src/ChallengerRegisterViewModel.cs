@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -135,9 +134,7 @@ namespace QuariDex
             }
             finally
             {
-                // Success has closed it already, and an impossible date throws before it is pushed.
-                if (PopupNavigation.PopupStack.Contains(loadingPage))
-                    await PopupNavigation.RemovePageAsync(loadingPage, true);
+                await loadingPage.RemoveIfOpenAsync();
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
@@ -52,8 +51,7 @@ namespace QuariDex
 			}
 			finally
 			{
-				if (PopupNavigation.PopupStack.Contains(loadingPage))
-					await PopupNavigation.RemovePageAsync(loadingPage);
+				await loadingPage.RemoveIfOpenAsync();
 			}
 
 		}

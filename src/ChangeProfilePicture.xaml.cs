@@ -6,7 +6,6 @@ using Plugin.Media.Abstractions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -126,7 +125,6 @@ namespace QuariDex
                 // The uploaded file is fetched back by temporary link and saved locally as
                 // profile_{userId}.jpg, so the cached copy matches what was uploaded.
                 await DependencyService.Get<IFileStorage>().SaveImageFromUrl((await dbx.Files.GetTemporaryLinkAsync(path)).Link, $"profile_{userId}.jpg");
-                IsBusy = false;
 
                 await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
             }
@@ -142,8 +140,7 @@ namespace QuariDex
             finally
             {
                 IsBusy = false;
-                if (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Contains(loadingPage))
-                    await Rg.Plugins.Popup.Services.PopupNavigation.RemovePageAsync(loadingPage, true);
+                await loadingPage.RemoveIfOpenAsync();
             }
         }
 

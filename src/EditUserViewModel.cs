@@ -237,8 +237,7 @@ namespace QuariDex
 			}
 			finally
 			{
-				if (PopupNavigation.PopupStack.Contains(loadingPage))
-					await PopupNavigation.RemovePageAsync(loadingPage);
+				await loadingPage.RemoveIfOpenAsync();
 				IsBusy = false;
 			}
 

@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Services;
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -46,8 +45,7 @@ namespace QuariDex
             }
             finally
             {
-                if (PopupNavigation.PopupStack.Contains(loadingPage))
-                    await PopupNavigation.RemovePageAsync(loadingPage, true);
+                await loadingPage.RemoveIfOpenAsync();
             }
         }
     }

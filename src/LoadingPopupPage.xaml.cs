@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -27,6 +29,16 @@ namespace QuariDex
             {
                 loading.Message = item;
             });
+        }
+
+        /// <summary>
+        /// Removes this popup when it is still open: a success that closed every popup, or a failure
+        /// before it was pushed, leaves nothing to remove.
+        /// </summary>
+        public async Task RemoveIfOpenAsync()
+        {
+            if (PopupNavigation.PopupStack.Contains(this))
+                await PopupNavigation.RemovePageAsync(this, true);
         }
 
         /// <summary>

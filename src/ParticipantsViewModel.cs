@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Dropbox.Api;
 using DLToolkit.Forms.Controls;
@@ -134,8 +133,7 @@ namespace QuariDex
                 finally
                 {
                     // After a success PopAllAsync has closed it already.
-                    if (PopupNavigation.PopupStack.Contains(loadingPage))
-                        await PopupNavigation.RemovePageAsync(loadingPage);
+                    await loadingPage.RemoveIfOpenAsync();
                 }
             });
 

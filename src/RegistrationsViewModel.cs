@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -69,8 +68,7 @@ namespace QuariDex
 				{
 					// Removes the loading popup when it is still open; after a success PopAllAsync
 					// has already closed it.
-					if (PopupNavigation.PopupStack.Contains(loadingPage))
-						await PopupNavigation.RemovePageAsync(loadingPage);
+					await loadingPage.RemoveIfOpenAsync();
 				}
 			});
 		}

@@ -43,11 +43,10 @@ namespace QuariDex.Tests
             Run(phone, "menu", location > 0 ? "pick Location " + location : "", "type First Name " + firstName, "tap Apply");
 
         /// <summary>Fills the open RegistrationForm, registers and returns the alert (answered).</summary>
-        static string Register(Phone phone, string first, string last, string email, int location, string monthAndDay = "3 14")
+        static string Register(Phone phone, string first, string last, string email, int location, int month = 3, int day = 14)
         {
-            var birth = monthAndDay.Split(' ');
             Assert.DoesNotContain("** ", Run(phone, "type First Name " + first, "type Last Name " + last, "type Email " + email, "type Password secret12",
-                "type Confirm Password secret12", "pick Month " + birth[0], "type Day " + birth[1], "type Year 1990", "pick Gender 2",
+                "type Confirm Password secret12", "pick Month " + month, "type Day " + day, "type Year 1990", "pick Gender 2",
                 "pick Location " + location, "pick Challenge 1", "tap Register"));
             var alert = phone.Alert;
             phone.Run("yes");
@@ -123,7 +122,7 @@ namespace QuariDex.Tests
             var phone = fixture.Start("director2", "director123");
             phone.Run("tap Add");
             Has(phone.Run("tap Register"), "The First Name field is required.", "The Email field is required.", "Enter a valid birth date.", "Choose a location.");
-            Assert.Equal("Error: Unable to load items. [OK]", Register(phone, "Quinn", "Adams", "quinn@example.com", 3, "2 31"));
+            Assert.Equal("Error: Unable to load items. [OK]", Register(phone, "Quinn", "Adams", "quinn@example.com", 3, 2, 31));
             Assert.Null(phone.Alert);
             Assert.Equal("Registered: You can now login. [Ok]", Register(phone, "Quinn", "Adams", "quinn@example.com", 3));
 
