@@ -9,8 +9,8 @@ using static QuariDex.Tests.AppFixture;
 namespace QuariDex.Tests
 {
     /// <summary>
-    /// The challenger's jobs of issue 7, each run in the host as a user would, from sign-in to its
-    /// result. Each test that changes the backend's state uses its own challenger.
+    /// The challenger's jobs, each run in the host as a user would, from sign-in to its result.
+    /// Each test that changes the backend's state uses its own challenger.
     /// </summary>
     [Collection("app")]
     public class ChallengerJobsTests

@@ -11,10 +11,10 @@ using static QuariDex.Tests.AppFixture;
 namespace QuariDex.Tests
 {
     /// <summary>
-    /// The trainer's jobs of issue 7 and the participant actions and weigh-ins of issues 6 and 5,
-    /// each run in the host as a user would. A test that changes the backend's state uses its own
-    /// participant or trainer: Tom (drop), Kevin (roll over), Rick (delete), Omar (first weigh-in),
-    /// Maria (weigh-out), business (edit profile); new participants go where no other test counts.
+    /// The trainer's jobs, the participant actions and the weigh-ins, each run in the host as a
+    /// user would. A test that changes the backend's state uses its own participant or trainer:
+    /// Tom (drop), Kevin (roll over), Rick (delete), Omar (first weigh-in), Maria (weigh-out),
+    /// business (edit profile); new participants go where no other test counts.
     /// </summary>
     [Collection("app")]
     public class TrainerJobsTests
