@@ -107,13 +107,13 @@ namespace QuariDex
                 }
 
                 await PopupNavigation.PushAsync(loadingPage, true);
-                var isAdded = await DataStore.RegisterUser(RegistrationForm);
+                var registrationErrors = await DataStore.RegisterUser(RegistrationForm);
 
                 // A non-null result holds validation errors; the form keeps them and the popups
                 // stay open.
-                if(isAdded!= null)
+                if(registrationErrors!= null)
                 {
-                    RegistrationForm.Errors = isAdded;
+                    RegistrationForm.Errors = registrationErrors;
                     return;
                 }
 

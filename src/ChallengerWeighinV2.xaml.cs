@@ -151,9 +151,9 @@ namespace QuariDex
 					else
 					{
 						// Leaving weigh-out removes every step numbered 3.
-						var stepFour = viewModel.WeighInSteps.Where(w => w.Step == 3).ToList();
+						var videoSteps = viewModel.WeighInSteps.Where(w => w.Step == 3).ToList();
 						step4.StepTitle = "Enter Weight";
-						viewModel.WeighInSteps.RemoveRange(stepFour);
+						viewModel.WeighInSteps.RemoveRange(videoSteps);
 					}
 
 				}

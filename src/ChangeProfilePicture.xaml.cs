@@ -119,7 +119,7 @@ namespace QuariDex
                 }
                 else
                 {
-                    await ChunkUpload(remotePath, file, (int)chunkSize);
+                    await ChunkUpload(remotePath, file, chunkSize);
                 }
 
                 // The uploaded file is fetched back by temporary link and saved locally as

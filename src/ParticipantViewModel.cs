@@ -87,9 +87,9 @@ namespace QuariDex
 
 				string ImageLink;
 				using var client = new Dropbox.Api.DropboxClient(App.DropboxToken);
-				var list = await client.Files.GetTemporaryLinkAsync($"/Users/profile_{this.Participant.UserId}.jpg");
+				var temporaryLink = await client.Files.GetTemporaryLinkAsync($"/Users/profile_{this.Participant.UserId}.jpg");
 
-				ImageLink = list.Link;
+				ImageLink = temporaryLink.Link;
 			
 				await DependencyService.Get<IFileStorage>().SaveImageFromUrl(ImageLink, filename);
 				ProfilePicture.Source = "Loading.png";

@@ -139,19 +139,17 @@ namespace QuariDex
 
             MessagingCenter.Subscribe<Participant>(this, "DeleteParticipant", async (sender) =>
             {
-                var selectedParticipant = sender;
-                await PopupNavigation.PushAsync(new DeleteParticipant(selectedParticipant));
-                if (selectedParticipant.IsDeleted == true)
+                await PopupNavigation.PushAsync(new DeleteParticipant(sender));
+                if (sender.IsDeleted == true)
                 {
-                    Participants.Remove(selectedParticipant);
+                    Participants.Remove(sender);
                 }
             });
             // Sent by the delete popup after a successful delete; this is where the row leaves the
             // list.
             MessagingCenter.Subscribe<Participant>(this, "RemoveParticipant", async (sender) =>
             {
-                var dropppedParticipants = sender;
-                Participants.Remove(dropppedParticipants);
+                Participants.Remove(sender);
             });
         }
 

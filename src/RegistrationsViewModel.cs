@@ -38,16 +38,14 @@ namespace QuariDex
 		public void RegisterEmailSubscribe()
 		{
 			MessagingCenter.Subscribe<RegisterEmail, Registration>(this, "RegisterEmail",
-				async (obj, item) =>
+				async (obj, registration) =>
 			{
-				var _registration = item as Registration;
-
 				var loadingPage = new LoadingPopupPage();
 				await PopupNavigation.PushAsync(loadingPage);
 				try
 				{
 					//insert this item to the database
-					var newItem = await DataStore.AddRegistrationAsync(_registration);
+					var newItem = await DataStore.AddRegistrationAsync(registration);
 
 					//add this item to the obeservable collection
 					if (newItem != null)

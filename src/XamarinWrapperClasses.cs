@@ -120,9 +120,8 @@ namespace QuariDex
                     participant = await Task.Run(() => JsonConvert.DeserializeObject<Participant>(json));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var err = ex.Message;
             }
 
             return participant;
