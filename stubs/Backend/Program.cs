@@ -134,13 +134,11 @@ q.MapPost("/participants/new", (HttpContext h, ChallengerForm f) => Trainer(h, m
     var errors = new Errors();
     errors.Required(f.FirstName, "FirstName", "First Name");
     errors.Required(f.LastName, "LastName", "Last Name");
-    if (errors.Required(f.Email, "Email", "Email") && errors.Check(IsEmail(f.Email), "Email", "The Email field is not a valid e-mail address."))
+    if (errors.Email(f.Email))
         errors.Check(!db.Users.Any(u => Same(u.Email, f.Email)), "Email", $"Email '{f.Email}' is already taken.");
     if (!string.IsNullOrWhiteSpace(f.Username))
         errors.Check(!db.Users.Any(u => Same(u.Username, f.Username) || Same(u.Email, f.Username)), "Username", $"Username '{f.Username}' is already taken.");
-    if (errors.Required(f.Password, "Password", "Password"))
-        errors.Check(f.Password.Length >= 6, "Password", Db.PasswordRule);
-    errors.Check(f.Password == f.ConfirmPassword, "ConfirmPassword", "The password and confirmation password do not match.");
+    errors.Password(f.Password, f.ConfirmPassword);
     errors.Required(f.Gender, "Gender", "Gender");
     errors.Check(f.BirthDate.HasValue && f.BirthDate < DateTime.Today, "BirthDate", "Enter a valid birth date.");
     if (errors.Check(db.Locations.Any(l => l.LocationId == f.LocationId), "LocationId", "Choose a location."))
@@ -207,8 +205,7 @@ q.MapGet("/director/registrations", (HttpContext h) => Trainer(h, u =>
 q.MapPost("/director/registrations/add", (HttpContext h, RegistrationForm f) => Trainer(h, u =>
 {
     var errors = new Errors();
-    if (errors.Required(f.Email, "Email", "Email"))
-        errors.Check(IsEmail(f.Email), "Email", "The Email field is not a valid e-mail address.");
+    errors.Email(f.Email);
     var location = db.Locations.FirstOrDefault(l => l.LocationId == f.LocationId && u.LocationIds.Contains(l.LocationId));
     if (errors.Check(location != null, "LocationId", "Choose one of your locations.") && errors.Check(f.ChallengeId.HasValue, "TypeId", "Choose a challenge."))
         errors.Check(db.Challenges.Any(c => c.Id == f.ChallengeId && c.LocationId == f.LocationId), "TypeId", "Choose a challenge held at this location.");
@@ -228,7 +225,7 @@ q.MapPost("/director/registrations/add", (HttpContext h, RegistrationForm f) => 
 q.MapPost("/account/forgotpassword", (EmailForm f) =>
 {
     var errors = new Errors();
-    if (errors.Required(f.Email, "Email", "Email") && errors.Check(IsEmail(f.Email), "Email", "The Email field is not a valid e-mail address."))
+    if (errors.Email(f.Email))
         errors.Check(db.Users.Any(u => Same(u.Email, f.Email)), "Email", "No account uses this email address.");
     if (errors.Any())
         return Results.BadRequest(errors);
@@ -243,9 +240,7 @@ q.MapPost("/account/changePassword", (HttpContext h, PasswordForm f) =>
     var errors = new Errors();
     if (errors.Check(user != null, "UserId", "User not found."))
         errors.Check(user == me || IsTrainer(me), "UserId", "You can only change your own password.");
-    if (errors.Required(f.Password, "Password", "Password"))
-        errors.Check(f.Password.Length >= 6, "Password", Db.PasswordRule);
-    errors.Check(f.Password == f.ConfirmPassword, "ConfirmPassword", "The password and confirmation password do not match.");
+    errors.Password(f.Password, f.ConfirmPassword);
     if (errors.Any())
         return Results.BadRequest(errors);
     user.Password = f.Password;
@@ -269,7 +264,7 @@ q.MapPost("/admin/users/{userId}/basic", (HttpContext h, string userId, UserForm
     var errors = new Errors();
     errors.Required(f.FirstName, "FirstName", "First Name");
     errors.Required(f.LastName, "LastName", "Last Name");
-    if (errors.Required(f.Email, "Email", "Email") && errors.Check(IsEmail(f.Email), "Email", "The Email field is not a valid e-mail address."))
+    if (errors.Email(f.Email))
         errors.Check(!db.Users.Any(x => x != u && Same(x.Email, f.Email)), "Email", $"Email '{f.Email}' is already taken.");
     errors.Required(f.Gender, "Gender", "Gender");
     errors.Check(f.BirthDate.HasValue && f.BirthDate < DateTime.Today, "BirthDate", "Enter a valid birth date.");
@@ -382,7 +377,6 @@ dropbox.MapGet("/thumbnail", (string path) => db.Files.TryGetValue(path, out var
 app.Run();
 
 static bool Same(string a, string b) => a != null && b != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
-static bool IsEmail(string s) => Regex.IsMatch(s.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 static object Thumb(string id, string name) => new { url = $"https://i.ytimg.com/vi/{id}/{name}.jpg" };
 static object Metric(WeighIn w) => new { Week = $"Week {w.Week}", w.Weight, w.BodyFatPercentage };
 
@@ -450,12 +444,21 @@ class Errors : Dictionary<string, string[]>
     }
 
     public bool Required(string value, string field, string name) => Check(!string.IsNullOrWhiteSpace(value), field, $"The {name} field is required.");
+
+    public bool Email(string value) => Required(value, "Email", "Email")
+        && Check(Regex.IsMatch(value.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$"), "Email", "The Email field is not a valid e-mail address.");
+
+    // Six characters or more, typed the same twice.
+    public void Password(string password, string confirmPassword)
+    {
+        if (Required(password, "Password", "Password"))
+            Check(password.Length >= 6, "Password", "The Password must be at least 6 characters long.");
+        Check(password == confirmPassword, "ConfirmPassword", "The password and confirmation password do not match.");
+    }
 }
 
 class Db
 {
-    public const string PasswordRule = "The Password must be at least 6 characters long.";
-
     public List<Location> Locations { get; set; }
     public List<DropDown> ChallengeTypes { get; set; }
     public List<DropDown> ChallengeOptions { get; set; }
