@@ -34,6 +34,16 @@ namespace QuariDex
         }
 
         /// <summary>
+        /// The Dropbox folder of the participant's weigh-in photos: /Location/ChallengeType_yyyyMMdd
+        /// with spaces removed, e.g. "North Side", "Summer Cut", 2024-03-04 gives
+        /// /NorthSide/SummerCut_20240304.
+        /// </summary>
+        internal static string MediaFolder(Participant participant)
+        {
+            return string.Format("/{0}/{1}_{2}", participant.LocationName.Replace(" ", ""), participant.ChallengeType.Replace(" ", ""), participant.ChallengeStartDate.ToString("yyyyMMdd"));
+        }
+
+        /// <summary>
         /// Returns null on any failure, so a missing thumbnail leaves that photo blank instead of
         /// failing the whole load.
         /// </summary>
@@ -71,9 +81,7 @@ namespace QuariDex
 
                 var metrics = await DataStore.GetMetrics(Participant.ParticipantsId, true);
 
-                // Folder is /Location/ChallengeType_yyyyMMdd with spaces removed, e.g. "North
-                // Side","Summer Cut", 2024-03-04 gives /NorthSide/SummerCut_20240304.
-                string folder = string.Format("/{0}/{1}_{2}", Participant.LocationName.Replace(" ", ""), Participant.ChallengeType.Replace(" ", ""), Participant.ChallengeStartDate.ToString("yyyyMMdd"));
+                string folder = MediaFolder(Participant);
 
                 foreach (Metric metric in metrics)
                 {

@@ -110,8 +110,8 @@ namespace QuariDex
 
 			try
 			{
-				// Same folder and names as StatsViewModel, e.g. /NorthSide/SummerCut_20240304/JaneDoe_3_front.jpg.
-				var folder = string.Format("/{0}/{1}_{2}", Participant.LocationName.Replace(" ", ""), Participant.ChallengeType.Replace(" ", ""), Participant.ChallengeStartDate.ToString("yyyyMMdd"));
+				// Where StatsViewModel reads them back, e.g. /NorthSide/SummerCut_20240304/JaneDoe_3_front.jpg.
+				var folder = StatsViewModel.MediaFolder(Participant);
 				var fileName = $"{Participant.ChallengerName.Replace(" ", "")}_{Participant.WeekNumber}_";
 				// WeighInViewModel's upload: one call up to 524288 bytes, else a session of pieces.
 				var uploader = new WeighInViewModel();
